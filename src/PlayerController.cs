@@ -50,8 +50,9 @@ public class PlayerController : MonoBehaviour
             }
         }
 
-        // Each stage resets jumpCount at its own threshold: y ≤ 1, y > −57.5, or x > −3.8.
-        if (GameManager.gameManager.currentStage.StageID == 0)
+        // Each stage resets jumpCount at its own threshold: y ≤ 1, y > −57.5, or x > −3.8, but not
+        // in the frame of the jump, before the player has moved.
+        else if (GameManager.gameManager.currentStage.StageID == 0)
         {
             rolling.enabled = transform.position.y < 1;
 

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class PickupPooler : MonoBehaviour
+public class ObjectsPooler : MonoBehaviour
 {
-    public static PickupPooler instance;
+    public static ObjectsPooler instance;
     public GameObject pooledObject;
     public int pooledAmount = 10;
     public bool willGrow = true;
