@@ -163,15 +163,20 @@ public static class SceneBuilder
             "Player", controller);
     }
 
+    public static int HeartsShown() => Hearts[GameManager.gameManager.currentStage.StageID].Cast<Transform>().Count(h => h.gameObject.activeSelf);
+
+    public static string[] LabelsShown() =>
+        GameManager.gameManager.requirementsItemText.Where(t => t.transform.parent.gameObject.activeSelf).Select(t => t.text).ToArray();
+
     public static string Status()
     {
         GameManager game = GameManager.gameManager;
         StageManager stage = game.currentStage;
         Vector3 p = stage.Player.transform.position;
-        string labels = string.Join(", ", game.requirementsItemText.Where(t => t.transform.parent.gameObject.activeSelf).Select(t => t.text));
+        string labels = string.Join(", ", LabelsShown());
         string sliders = string.Join("/", game.sliderHolder.Cast<Transform>().Select(s => s.GetComponent<Image>().fillAmount.ToString("0.##")));
         string status = $"{game.CurrentGameState} stage {stage.StageID} round {game.Round} speed {game.LevelSpeed} score {Distance.text}"
-            + $" hearts {Hearts[stage.StageID].Cast<Transform>().Count(h => h.gameObject.activeSelf)} items [{labels}] sliders {sliders} player ({p.x:0.00}, {p.y:0.00})";
+            + $" hearts {HeartsShown()} items [{labels}] sliders {sliders} player ({p.x:0.00}, {p.y:0.00})";
         if (game.HelpInfo.activeSelf)
             status += " | help: " + game.HelpInfo.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text;
         if (Warnings[stage.StageID].activeSelf)

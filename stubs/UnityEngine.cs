@@ -120,11 +120,10 @@ namespace UnityEngine
             {
                 for (Type t = pair.Key.GetType(); t != typeof(Component); t = t.BaseType)
                 {
+                    if (t == typeof(MonoBehaviour))
+                        continue; // its fields are the loop's flags: a copy has not woken or started
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (t != typeof(MonoBehaviour))
-                            f.SetValue(pair.Value, Map(f.GetValue(pair.Key), copies));
-                    }
+                        f.SetValue(pair.Value, Map(f.GetValue(pair.Key), copies));
                 }
             }
             copy.transform.Attach(parent);

@@ -44,8 +44,6 @@ public class GameTests
         return coin;
     }
 
-    int Hearts() => SceneBuilder.Hearts[stage.StageID].Cast<Transform>().Count(h => h.gameObject.activeSelf);
-    string[] Labels() => game.requirementsItemText.Where(t => t.transform.parent.gameObject.activeSelf).Select(t => t.text).ToArray();
     float Fill(int slider) => game.sliderHolder.GetChild(slider).GetComponent<Image>().fillAmount;
     int Count(string text) => console.ToString().Split(text).Length - 1;
 
@@ -79,10 +77,10 @@ public class GameTests
     [Fact]
     public void ShowSetsUpTheStage()
     {
-        Assert.Equal(3, Hearts());
+        Assert.Equal(3, SceneBuilder.HeartsShown());
         Assert.Equal(new[] { false, false, true }, stage.Player.Stage1Objects.Select(o => o.activeSelf));
         Assert.Equal(new[] { 0f, 0f, 0f }, new[] { Fill(0), Fill(1), Fill(2) });
-        Assert.Equal(new[] { "x 1", "x 1" }, Labels());
+        Assert.Equal(new[] { "x 1", "x 1" }, SceneBuilder.LabelsShown());
         Assert.Equal(1, game.sun.intensity);
         Assert.Single(SceneBuilder.Props[0].pooler.pooledObjects, p => p.activeSelf);
         game.NextStage();
@@ -187,7 +185,7 @@ public class GameTests
             Assert.Equal(Enumerable.Range(0, 3).Select(i => i == (id + 1) % 3), SceneBuilder.Stages.Select(s => s.gameObject.activeSelf));
         }
         Assert.Equal((2, 1.5f), (game.Round, game.LevelSpeed));
-        Assert.Equal(new[] { "x 2", "x 2" }, Labels());
+        Assert.Equal(new[] { "x 2", "x 2" }, SceneBuilder.LabelsShown());
     }
 
     [Fact]
@@ -213,11 +211,11 @@ public class GameTests
         GameObject enemy = SceneBuilder.Enemies[0];
         Touch(enemy);
         Assert.False(enemy.activeSelf);
-        Assert.Equal((2, 1), (Hearts(), Count("sound: AppleBite")));
+        Assert.Equal((2, 1), (SceneBuilder.HeartsShown(), Count("sound: AppleBite")));
         Assert.Equal(new[] { false, true, false }, stage.Player.Stage1Objects.Select(o => o.activeSelf));
         Touch(enemy);
         Touch(enemy);
-        Assert.Equal((0, 0f, GameManager.GameState.dead), (Hearts(), game.LevelSpeed, game.CurrentGameState));
+        Assert.Equal((0, 0f, GameManager.GameState.dead), (SceneBuilder.HeartsShown(), game.LevelSpeed, game.CurrentGameState));
         Assert.True(game.GameOver.gameObject.activeSelf);
         Assert.Equal(game.scoreDistance.ToString(), game.GameOver.GetChild(0).GetComponent<TMPro.TextMeshProUGUI>().text);
         int score = game.scoreDistance, coins = game.CoinPooler.pooledObjects.Count(c => c.activeSelf);
@@ -348,6 +346,6 @@ public class GameTests
         Host.Frame();
         Host.Frame();
         Assert.NotSame(old, game);
-        Assert.Equal((0, 0, 3, GameManager.GameState.play), (stage.StageID, game.scoreDistance, Hearts(), game.CurrentGameState));
+        Assert.Equal((0, 0, 3, GameManager.GameState.play), (stage.StageID, game.scoreDistance, SceneBuilder.HeartsShown(), game.CurrentGameState));
     }
 }
