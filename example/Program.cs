@@ -20,7 +20,7 @@ public static class SceneBuilder
 
     // Where each stage's player rests, on a ground, under a ceiling or against a wall: within one
     // step of a jump from its reset line.
-    static readonly Vector3[] Rest = { new Vector3(0, 0.95f, 0), new Vector3(0, -57.45f, 0), new Vector3(-3.5f, 0, 0) };
+    static readonly Vector3[] Rest = { new Vector3(0, 0.95f, 0), new Vector3(0, -57.45f, 0), new Vector3(-3.85f, 0, 0) };
     static readonly Vector3[] Pull = { Vector3.down, Vector3.up, new Vector3(-1, 0, 0) };
 
     public static void Load()

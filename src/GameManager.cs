@@ -153,6 +153,7 @@ public class GameManager : MonoBehaviour
         else
         {
             Debug.Log(sound + " --> Not Found!");
+            g.SetActive(false);
         }
     }
 

@@ -50,7 +50,7 @@ public class PlayerController : MonoBehaviour
             }
         }
 
-        // Each stage resets jumpCount at its own threshold: y ≤ 1, y > −57.5, or x > −3.8, but not
+        // Each stage resets jumpCount at its own threshold: y ≤ 1, y > −57.5, or x < −3.8, but not
         // in the frame of the jump, before the player has moved.
         else if (GameManager.gameManager.currentStage.StageID == 0)
         {
@@ -74,7 +74,7 @@ public class PlayerController : MonoBehaviour
         {
             rolling.enabled = transform.position.x < 1;
 
-            if(transform.position.x > -3.8f)
+            if(transform.position.x < -3.8f)
             {
                 jumpCount = 0;
             }

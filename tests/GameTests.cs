@@ -130,6 +130,13 @@ public class GameTests
             Vector3 change = body.velocity - v;
             Near(jumps[id], v);
             Near(pulls[id], change);
+            // Airborne, a press does nothing; back on the ground past the reset line, it jumps.
+            Host.Press(KeyCode.Space);
+            Host.Frame();
+            Host.Run(1.5f);
+            Host.Press(KeyCode.Space);
+            Host.Frame();
+            Assert.Equal(2 * (id + 1), Count("animation: Jump"));
             game.NextStage();
             Host.Frame();
         }
