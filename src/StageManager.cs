@@ -162,9 +162,9 @@ public class StageManager : MonoBehaviour
     IEnumerator FinishStage()
     {
         // Hides every pooled pickup so none can be collected while the state is next.
-        foreach (GameObject bullet in GameManager.gameManager.CoinPooler.pooledObjects)
+        foreach (GameObject coin in GameManager.gameManager.CoinPooler.pooledObjects)
         {
-            bullet.gameObject.SetActive(false);
+            coin.SetActive(false);
         }
 
         GameManager.gameManager.CurrentGameState = GameManager.GameState.next;
