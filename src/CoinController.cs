@@ -15,6 +15,6 @@ public class CoinController : MonoBehaviour
         {
             item.SetActive(false);
         }
-        Shapes[x].gameObject.SetActive(true);
+        Shapes[x].SetActive(true);
     }
 }

@@ -79,9 +79,9 @@ public class GameManager : MonoBehaviour
 
     IEnumerator IEShowHelp()
     {
-        HelpInfo.gameObject.SetActive(true);
+        HelpInfo.SetActive(true);
         yield return new WaitForSeconds(3);
-        HelpInfo.gameObject.SetActive(false);
+        HelpInfo.SetActive(false);
     }
 
     public void NextStage()

@@ -144,7 +144,7 @@ public class StageManager : MonoBehaviour
         int collectedCount = (Itemscollected[0] + Itemscollected[1] + Itemscollected[2]);
         // Fill is collected over total, from 0 to 1; a total of zero gives NaN rather than an
         // exception because the division is in floats.
-        GameManager.gameManager.sliderHolder.GetChild(StageID).GetComponent<Image>().fillAmount = ((collectedCount * 1f) / (totalCount * 1f));
+        GameManager.gameManager.sliderHolder.GetChild(StageID).GetComponent<Image>().fillAmount = (float)collectedCount / totalCount;
         // With a zero total this also holds on the first pickup, finishing the stage at once.
         if ((totalCount - collectedCount) <= 0)
         {
@@ -196,8 +196,6 @@ public class StageManager : MonoBehaviour
                     randomPickUp = Random.Range(0, AllowedItems.Length);
                 }
 
-                int type = randomPickUp;
-
                 GameObject CoinObj = GameManager.gameManager.CoinPooler.GetpooledObject();
                 if (StageID != 2)
                 {
@@ -208,7 +206,7 @@ public class StageManager : MonoBehaviour
                     // Stage 2 scrolls vertically, matching the y-based despawn in UnitMovements.
                     CoinObj.GetComponent<UnitMovements>().MoveAxis = new Vector3(0, 1, 0);
                 }
-                CoinObj.GetComponent<CoinController>().SetType(type);
+                CoinObj.GetComponent<CoinController>().SetType(randomPickUp);
                 CoinObj.transform.SetParent(PooledObjectsParent);
                 CoinObj.transform.position = SpawnPoints[Random.Range(0, SpawnPoints.Length)].position;
                 CoinObj.SetActive(true);
@@ -249,7 +247,7 @@ public class StageManager : MonoBehaviour
                         GameManager.gameManager.PlaySound("Ravan", 1, 1);
                     }
 
-                    Obj.transform.position = (SpawnPoints[Random.Range(0, SpawnPoints.Length)].position);
+                    Obj.position = SpawnPoints[Random.Range(0, SpawnPoints.Length)].position;
                     Obj.gameObject.SetActive(true);
                 }
             }
