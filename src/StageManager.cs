@@ -199,12 +199,12 @@ public class StageManager : MonoBehaviour
                 GameObject CoinObj = GameManager.gameManager.CoinPooler.GetpooledObject();
                 if (StageID != 2)
                 {
-                    CoinObj.GetComponent<UnitMovements>().MoveAxis = new Vector3(1, 0, 0);
+                    CoinObj.GetComponent<UnitMovements>().MoveAxis = Vector3.right;
                 }
                 else
                 {
                     // Stage 2 scrolls vertically, matching the y-based despawn in UnitMovements.
-                    CoinObj.GetComponent<UnitMovements>().MoveAxis = new Vector3(0, 1, 0);
+                    CoinObj.GetComponent<UnitMovements>().MoveAxis = Vector3.up;
                 }
                 CoinObj.GetComponent<CoinController>().SetType(randomPickUp);
                 CoinObj.transform.SetParent(PooledObjectsParent);
