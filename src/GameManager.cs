@@ -132,9 +132,9 @@ public class GameManager : MonoBehaviour
     {
         GameObject g = SoundPooler.GetpooledObject();
         g.transform.localPosition = Vector3.zero;
-        AudioSource ad = g.GetComponent<AudioSource>();
-        ad.pitch = pitch;
-        ad.volume = volume;
+        AudioSource source = g.GetComponent<AudioSource>();
+        source.pitch = pitch;
+        source.volume = volume;
         g.SetActive(true);
         AudioClip audio = null;
         foreach (var item in SfxAudio)
@@ -147,8 +147,8 @@ public class GameManager : MonoBehaviour
         }
         if (audio != null)
         {
-            ad.PlayOneShot(audio);
-            StartCoroutine(DisableSound(ad));
+            source.PlayOneShot(audio);
+            StartCoroutine(DisableSound(source));
         }
         else
         {
