@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>One test a job of JOBS.md, each on a freshly loaded example scene.</summary>
+/// <summary>One test a job of the game, each on a freshly loaded example scene.</summary>
 public class GameTests
 {
     readonly StringWriter console = new StringWriter();
